@@ -1,0 +1,12 @@
+namespace H3UtilityToolkit.Essentials
+{
+	/// <summary>
+	/// Orderings available when listing tags.
+	/// </summary>
+	public enum SortTagsBy
+	{
+		TagClass,
+		PathHierarchy,
+		ObjectHierarchy,
+	}
+}

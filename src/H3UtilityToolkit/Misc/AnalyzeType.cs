@@ -1,0 +1,12 @@
+namespace H3UtilityToolkit.Misc
+{
+	/// <summary>
+	/// Category of data being analyzed.
+	/// </summary>
+	public enum AnalyzeType
+	{
+		Other,
+		Meta,
+		Reflexive,
+	}
+}
