@@ -7,7 +7,6 @@ using System.CodeDom.Compiler;
 using System.Windows.Forms;
 
 using H3UtilityToolkit.Misc;
-using H3UtilityToolkit.PluginStuffs.Nodes;
 
 namespace H3UtilityToolkit.PluginStuffs
 {
@@ -468,10 +467,10 @@ namespace H3UtilityToolkit.PluginStuffs
             // Version is parsed with double.Parse under the current culture. A non-numeric Version
             // throws FormatException before anything else is written. The decimal separator
             // written into the attribute also follows the current culture.
-            output.WriteLine("[Tag(\"{0}\", \"{1}\", {2})]", ConvertInfo.Author, ConvertInfo.Class.RemoveIllegalFileNameChars(), double.Parse(ConvertInfo.Version));
+            output.WriteLine("[Tag(\"{0}\", \"{1}\", {2})]", ConvertInfo.Author, MiscUtilities.RemoveIllegalFileNameChars(ConvertInfo.Class), double.Parse(ConvertInfo.Version));
             // The same cleaned class string names the generated class. A class string that is not
             // a valid C# identifier after cleaning gives source that will not compile.
-            output.WriteLine("public class {0} : H3Tag", ConvertInfo.Class.RemoveIllegalFileNameChars());
+            output.WriteLine("public class {0} : H3Tag", MiscUtilities.RemoveIllegalFileNameChars(ConvertInfo.Class));
             output.WriteLine("{");
 
             output.Indent = 8;

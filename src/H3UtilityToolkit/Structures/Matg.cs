@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Extended;
 using Halo3Map;
-using Halo3Map.Tags;
 
 namespace H3UtilityToolkit.Structures
 {
