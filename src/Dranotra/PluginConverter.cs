@@ -203,13 +203,13 @@ namespace Dranotra
                 {
                     string file = Path.GetFileNameWithoutExtension(fo.Name);
                     // The output name keeps the source base name with the new extension.
-                    string output = string.Format("{0}\\{1}.{2}", folddlg.SelectedPath, file, ext);
+                    string output = Path.Combine(folddlg.SelectedPath, string.Format("{0}.{1}", file, ext));
                     int i = 2;
                     // Existing files are never overwritten. If "map.dta" exists, the next tries
                     // are "map(2).dta", then "map(3).dta", and so on.
                     while (File.Exists(output))
                     {
-                        output = string.Format("{0}\\{1}({2}).{3}", folddlg.SelectedPath, file, i, ext);
+                        output = Path.Combine(folddlg.SelectedPath, string.Format("{0}({1}).{2}", file, i, ext));
                         i++;
                     }
                     PluginManager.ConvertPlugin(fo.FullName, (PluginManager.PluginType)Enum.Parse(typeof(PluginManager.PluginType), pt), output, newp);

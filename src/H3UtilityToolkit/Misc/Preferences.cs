@@ -98,7 +98,7 @@ namespace H3UtilityToolkit.Misc
         {
             // Goes up one level from the startup folder, so ...\bin\Debug resolves to
             // ...\bin\Release\User.config.
-            FileName = Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath) + "\\Release\\User.config";
+            FileName = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath), "Release", "User.config");
 
             RecentMaps = new List<RecentFile>(MaxRecentFiles);
             RecentImages = new List<RecentFile>(MaxRecentFiles);
