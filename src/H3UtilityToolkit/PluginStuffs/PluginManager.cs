@@ -44,9 +44,9 @@ namespace H3UtilityToolkit.PluginStuffs
 
         static PluginManager()
         {
-            PluginDirectory = Application.StartupPath + "\\Plugins\\";
+            PluginDirectory = Path.Combine(Application.StartupPath, "Plugins") + Path.DirectorySeparatorChar;
             //for debugging
-            PluginDirectory = Path.GetDirectoryName(Application.StartupPath) + "\\Release\\Plugins\\";
+            PluginDirectory = Path.Combine(Path.GetDirectoryName(Application.StartupPath), "Release", "Plugins") + Path.DirectorySeparatorChar;
 
             PluginConverter = new PluginConverter();
 
@@ -132,9 +132,7 @@ namespace H3UtilityToolkit.PluginStuffs
                                 break;
                             case "struct":
                                 // Each struct becomes the parent of the elements after it until
-                                // its end tag. A struct written as a self-closing element raises
-                                // no EndElement, so parent is not popped and later siblings are
-                                // nested under it.
+                                // its end tag; a self-closing struct is closed at once below.
                                 pInfo.Nodes.Add(parent = new StructNode(man, parent,
                                     reader.GetAttribute("name"),
                                     ToInt32(reader.GetAttribute("offset")),
@@ -279,6 +277,9 @@ namespace H3UtilityToolkit.PluginStuffs
                                     ToBool(reader.GetAttribute("visible"))));
                                 break;
                         }
+                        // A self-closing element raises no EndElement, so it is closed here as
+                        // its end tag would close it.
+                        if (reader.IsEmptyElement) goto case XmlNodeType.EndElement;
                         break;
                     case XmlNodeType.EndElement:
                         switch (reader.Name.ToLower())
@@ -286,9 +287,8 @@ namespace H3UtilityToolkit.PluginStuffs
                             case "bitmask8":
                             case "bitmask16":
                             case "bitmask32":
-                                // The open bitmask or enum is only closed by its end tag; a
-                                // self-closing bitmask or enum stays open and receives later
-                                // options.
+                                // The open bitmask or enum is closed by its end tag, or at once
+                                // when it is self-closing.
                                 bm = null;
                                 break;
                             case "enum8":
@@ -510,6 +510,9 @@ namespace H3UtilityToolkit.PluginStuffs
                         // remove void node when parsing for class
                         if (tag && element != "tag") tag = false;
                         if (unused && element != "unused") unused = false;
+                        // A self-closing element raises no EndElement, so it is closed here as
+                        // its end tag would close it.
+                        if (reader.IsEmptyElement) goto case XmlNodeType.EndElement;
                         break;
                     case XmlNodeType.EndElement:
                         switch (reader.Name.ToLower())
@@ -545,7 +548,7 @@ namespace H3UtilityToolkit.PluginStuffs
             cp.TreatWarningsAsErrors = false;
             cp.ReferencedAssemblies.Add("System.dll");
             cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
-            cp.ReferencedAssemblies.Add(Application.StartupPath + "\\Halo3Map.dll");
+            cp.ReferencedAssemblies.Add(Path.Combine(Application.StartupPath, "Halo3Map.dll"));
 
             // Compiling from the file writes the assembly to disk because GenerateInMemory is
             // false; only System, Windows Forms and Halo3Map.dll beside the executable are
