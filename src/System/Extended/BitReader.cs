@@ -220,12 +220,12 @@ namespace System.Extended
             // early, so the next field starts on its boundary.
             byte[] buffer = ReadBytes(length);
 
-            // The terminator is compared with single bytes, so for two-byte encodings any zero
-            // byte cuts the string.
-            for (int i = 0; i < length; i++) if (buffer[i] == terminator)
-                return encoding.GetString(buffer, 0, i);
+            // The block is decoded first and cut at the first terminator character, so a
+            // two-byte encoding is not cut at the zero half of a character.
+            string text = encoding.GetString(buffer);
+            int end = text.IndexOf(terminator);
 
-            return encoding.GetString(buffer);
+            return end == -1 ? text : text.Substring(0, end);
         }
         public string ReadBTFCString(int length, Encoding encoding, char terminator)
         {
