@@ -425,6 +425,11 @@ namespace H3UtilityToolkit.PluginStuffs {
 		public void RefreshDisplay() {
 			if (!FinishingTouchesApplied && (Parent == null || Parent.Enabled)) AddFinishingTouches();
 
+			// Selecting the current items below fires the change handlers, which would null the
+			// reference, so the value as read is put back at the end.
+			string tagType = TagType;
+			int identity = Identity;
+
 			// When a read brings a different tag type, the path is saved first because changing
 			// the type selection clears the path list through its handler.
 			if (ComboBox1.SelectedItem.ToString() != TagType) {
@@ -441,6 +446,8 @@ namespace H3UtilityToolkit.PluginStuffs {
 					ComboBox2.SelectedIndex = ComboBox2.Items.Add(TagPath);
 				} else ComboBox2.SelectedIndex = ComboBox2.FindString(TagPath);
 			}
+			TagType = tagType;
+			Identity = identity;
 		}
 
 		#endregion
@@ -591,12 +598,15 @@ namespace H3UtilityToolkit.PluginStuffs {
 			if (!FinishingTouchesApplied && (Parent == null || Parent.Enabled)) AddFinishingTouches();
 
 			// While the list holds at most one item it holds only the current string; once it
-			// holds the whole table, the index is selected directly.
+			// holds the whole table, the index is selected directly. Selecting the lone item
+			// fires the change handler with index 0, so the index as read is put back.
+			short strIndex = StrIndex;
 			if (ComboBox1.Items.Count != Manager.Map.Strings.StringsList.Length && ComboBox1.Items.Count <= 1) {
 				ComboBox1.Items.Clear();
 				ComboBox1.Items.Add(Manager.Map.Strings.StringsList[StrIndex]);
 				ComboBox1.SelectedIndex = 0;
 			} else ComboBox1.SelectedIndex = StrIndex;
+			StrIndex = strIndex;
 		}
 
 		#endregion
