@@ -271,11 +271,53 @@ namespace H3UtilityToolkit.Essentials
 		}
 
 		/// <summary>
-		/// Only rewinds to offset 0; no header field is written.
+		/// Writes every field Read reads, at the same places, with Read's rebasing undone; the
+		/// skipped regions are left as they are.
 		/// </summary>
 		public void Write(BitWriter bw)
 		{
+			// Read shifts the table offsets by HeaderMagic only when the string table index
+			// offset was not 0, and that offset is then 0x3000.
+			int headerMagic = StringTableIndexOffset != 0 ? HeaderMagic : 0;
+
 			bw.BaseStream.Position = 0;
+			bw.Write(WordHead, 4);
+			bw.Write(Version);
+			bw.Write(Filesize);
+			bw.BaseStream.Position += 4;
+			bw.Write(IndexOffset != 0 ? IndexOffset + MapMagic : 0);
+			bw.Write(VirtSegmentStart + headerMagic);
+			bw.Write(VirtSegmentSize);
+			bw.BaseStream.Position += 0x100;
+			bw.Write(BuildInfo, 32);
+			bw.Write(MapTypeIndex);
+			bw.BaseStream.Position += 26;
+			bw.Write(StringTableCount);
+			bw.Write(StringTableSize);
+			bw.Write(StringTableIndexOffset + headerMagic);
+			bw.Write(StringTableOffset + headerMagic);
+			bw.BaseStream.Position += 36;
+			bw.Write(InternalName, 32);
+			bw.BaseStream.Position += 4;
+			bw.Write(ScenarioName, 256);
+			bw.BaseStream.Position += 4;
+			bw.Write(FileTableCount);
+			bw.Write(FileTableOffset + headerMagic);
+			bw.Write(FileTableSize);
+			bw.Write(FileTableIndexOffset + headerMagic);
+			bw.Write(Checksum);
+			bw.BaseStream.Position += 32;
+			bw.Write(MapMagicBaseAddr);
+			bw.BaseStream.Position += 128;
+			bw.Write(Hash, 256);
+			bw.BaseStream.Position += 4;
+			bw.Write(MapMagicAddrMod1);
+			bw.BaseStream.Position += 4;
+			bw.Write(LocaleTableAddrMod);
+			bw.BaseStream.Position += 12;
+			bw.Write(MapMagicAddrMod2);
+			bw.BaseStream.Position += 11120;
+			bw.Write(WordFoot, 4);
 		}
 	}
 }

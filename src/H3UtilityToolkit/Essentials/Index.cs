@@ -189,9 +189,26 @@ namespace H3UtilityToolkit.Essentials
             Write(bw);
             bw.Close();
         }
+        /// <summary>
+        /// Writes the fields back where Read reads them, adding the map magic back to the
+        /// offsets; an index that Read skipped is not written either.
+        /// </summary>
         public void Write(BitWriter bw)
         {
+            if (Map.Header.IndexOffset < 12288 || Map.Header.IndexOffset > bw.BaseStream.Length) return;
+
             bw.BaseStream.Position = Map.Header.IndexOffset;
+
+            bw.Write(TagClassCount);
+            bw.Write(TagClassIndexOffset + Map.Header.MapMagic);
+            bw.Write(TagCount);
+            bw.Write(TagInfoOffset + Map.Header.MapMagic);
+            bw.Write(TagInfoHeaderCount);
+            bw.Write(TagInfoHeaderOffset + Map.Header.MapMagic);
+            bw.Write(TagInfoHeaderCount2);
+            bw.Write(TagInfoHeaderOffset2 + Map.Header.MapMagic);
+            bw.Write(Unk1);
+            bw.Write(WordTags, 4);
         }
         #endregion
     }

@@ -680,8 +680,17 @@ namespace H3UtilityToolkit.Essentials
             bw.Close();
         }
 
+        /// <summary>
+        /// Writes the tag's 8-byte entry in the tag table: the class index of its Type, the high
+        /// half of its Identity and its meta offset with the map magic added back.
+        /// </summary>
         public void Write(BitWriter bw, int index)
         {
+            bw.BaseStream.Position = Map.Index.TagInfoOffset + index * 8;
+
+            bw.Write((short)Array.IndexOf(TagClasses, TagsList[index].Type));
+            bw.Write((short)(TagsList[index].Identity >> 16));
+            bw.Write(TagsList[index].MetaOffset + Map.Header.MapMagic);
         }
 
         public void WriteAll()
