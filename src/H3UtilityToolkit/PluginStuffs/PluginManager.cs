@@ -752,9 +752,9 @@ namespace H3UtilityToolkit.PluginStuffs
                         size = ((Halo3Map.Data.SizeAttribute)attr[0]).Size;
                     }
                     
-                    // The match is case-sensitive, so only a lowercase "unknown" in the field name
+                    // "unknown" in the field name, in any case (the converter writes "Unknown36"),
                     // makes a byte array an UnknownNode; any other byte array becomes a VoidNode.
-                    if (info.Name.IndexOf("unknown") != -1)
+                    if (info.Name.IndexOf("unknown", StringComparison.OrdinalIgnoreCase) != -1)
                     {
                         pInfo.Nodes.Add(new UnknownNode(man, curParent, offset, size, true));
                     }
