@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using H3UtilityToolkit.Misc;
 using H3UtilityToolkit.PluginStuffs;
 
@@ -57,7 +58,7 @@ namespace Dranotra.Tests
         /// </summary>
         public static string Run(params string[] args)
         {
-            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"", typeof(Program).Assembly.Location, string.Join("\" \"", args)));
+            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\"", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dranotra.Tests.exe"), string.Join("\" \"", args)));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             using (Process process = Process.Start(info))
