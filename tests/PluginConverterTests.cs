@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using H3UtilityToolkit.PluginStuffs;
 using Xunit;
@@ -45,18 +44,6 @@ namespace Dranotra.Tests
             "String label 40 32 -", "String title 72 64 -", "Unknown  136 4 -", "Void pad 140 8 -",
             "Byte b 148 1 -", "Float f 152 4 -", "UShort us 164 2 -" };
 
-        internal static string TempDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
-        internal static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
-
         /// <summary>
         /// What the last conversion read: one line per node, then the revisions.
         /// </summary>
@@ -77,7 +64,7 @@ namespace Dranotra.Tests
         [Fact]
         public void DtaToEntAndBackKeepsTheTree()
         {
-            string dir = TempDir();
+            string dir = Helpers.TempDir();
             File.WriteAllText(Path.Combine(dir, "bipd.dta"), Plugin);
 
             PluginManager.ConvertPlugin(Path.Combine(dir, "bipd.dta"), PluginManager.PluginType.DTA, Path.Combine(dir, "bipd.ent"), PluginManager.PluginType.ENT);
@@ -100,7 +87,7 @@ namespace Dranotra.Tests
         [Fact]
         public void DtaToCSharpAndBackKeepsTheFields()
         {
-            string dir = TempDir();
+            string dir = Helpers.TempDir();
             string dta = Path.Combine(dir, "bipd.dta"), cs = Path.Combine(dir, "bipd.cs"), back = Path.Combine(dir, "back.dta");
             File.WriteAllText(dta, Plugin);
 
@@ -122,28 +109,28 @@ namespace Dranotra.Tests
         [Fact]
         public void TypeComesFromTheExtension()
         {
-            string dir = TempDir();
+            string dir = Helpers.TempDir();
             using (var form = new PluginConverter())
             {
-                var file = Field<System.Extended.ExTextBox>(form, "exTextBox25");
+                var file = Helpers.Field<System.Extended.ExTextBox>(form, "exTextBox25");
                 foreach (var pair in new[] { new[] { "a.dta", "DTA" }, new[] { "a.ent", "ENT" }, new[] { "a.cs", "CS" }, new[] { "a.xml", "UNK" } })
                 {
                     File.WriteAllText(Path.Combine(dir, pair[0]), string.Empty);
                     file.Text = Path.Combine(dir, pair[0]);
-                    Assert.Equal(pair[1], Field<System.Extended.ExTextBox>(form, "exTextBox27").Text);
-                    Assert.Equal(pair[1] != "UNK", Field<Button>(form, "button8").Enabled);
+                    Assert.Equal(pair[1], Helpers.Field<System.Extended.ExTextBox>(form, "exTextBox27").Text);
+                    Assert.Equal(pair[1] != "UNK", Helpers.Field<Button>(form, "button8").Enabled);
                 }
 
-                var folder = Field<System.Extended.ExTextBox>(form, "exTextBox26");
+                var folder = Helpers.Field<System.Extended.ExTextBox>(form, "exTextBox26");
                 folder.Text = dir;
-                Assert.Equal(new[] { "CS", "DTA", "ENT" }, Field<System.Extended.ExTextBox>(form, "exTextBox28").Text.Split(new[] { ", " }, 0).OrderBy(t => t));
+                Assert.Equal(new[] { "CS", "DTA", "ENT" }, Helpers.Field<System.Extended.ExTextBox>(form, "exTextBox28").Text.Split(new[] { ", " }, 0).OrderBy(t => t));
             }
         }
 
         [Fact]
         public void MassConversionNumbersNamesThatAreTaken()
         {
-            string input = TempDir(), output = TempDir();
+            string input = Helpers.TempDir(), output = Helpers.TempDir();
             File.WriteAllText(Path.Combine(input, "bipd.dta"), Plugin);
             File.WriteAllText(Path.Combine(input, "notes.txt"), "not a plugin");
             PluginManager.ConvertPlugin(Path.Combine(input, "bipd.dta"), PluginManager.PluginType.DTA, Path.Combine(input, "bipd.ent"), PluginManager.PluginType.ENT);
@@ -156,11 +143,11 @@ namespace Dranotra.Tests
                 using (var form = new PluginConverter())
                 {
                     form.Show();
-                    Field<System.Extended.ExTextBox>(form, "exTextBox26").Text = input;
-                    Field<ComboBox>(form, "comboBox5").SelectedItem = "ENT";
-                    Button process = Field<Button>(form, "button10");
-                    ClickAcceptingDialog(process);
-                    ClickAcceptingDialog(process);
+                    Helpers.Field<System.Extended.ExTextBox>(form, "exTextBox26").Text = input;
+                    Helpers.Field<ComboBox>(form, "comboBox5").SelectedItem = "ENT";
+                    Button process = Helpers.Field<Button>(form, "button10");
+                    Helpers.Answering(process.PerformClick, dialog => Helpers.ButtonOf(dialog, "OK").PerformClick());
+                    Helpers.Answering(process.PerformClick, dialog => Helpers.ButtonOf(dialog, "OK").PerformClick());
                 }
             }
             finally { PluginManager.PluginDirectory = directory; }
@@ -169,35 +156,6 @@ namespace Dranotra.Tests
                 new DirectoryInfo(output).GetFiles().Select(f => f.Name).OrderBy(n => n, StringComparer.Ordinal));
             PluginManager.ConvertPlugin(Path.Combine(output, "bipd(3).ent"), PluginManager.PluginType.ENT, Path.Combine(input, "x.dta"), PluginManager.PluginType.DTA);
             Assert.Equal(16, LastRead().Count(l => !l.StartsWith("revision")));
-        }
-
-        /// <summary>
-        /// Clicks the button and presses OK on the dialog it opens.
-        /// </summary>
-        static void ClickAcceptingDialog(Button button)
-        {
-            var timer = new Timer();
-            timer.Interval = 200;
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                Button ok = dialog == null ? null : All(dialog).OfType<Button>().FirstOrDefault(b => b.Text == "OK");
-                if (ok == null) return;
-                timer.Stop();
-                ok.PerformClick();
-            };
-            timer.Start();
-            button.PerformClick();
-            timer.Dispose();
-        }
-
-        static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child)) yield return grandChild;
-            }
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Dranotra.Tests
                     Console.WriteLine("{0}|{1}|{2}", Preferences.MainMenuFileName, Preferences.MPSharedFilename, Preferences.SPSharedFileName);
                     foreach (var list in new[] { Preferences.RecentMaps, Preferences.RecentImages, Preferences.RecentMapInfos })
                         Console.WriteLine(string.Join("|", list.ConvertAll(r => r.Tool.Text)));
-                    Console.WriteLine("{0}|{1:X8}|{2}|{3}|{4}", PluginManager.VisibleMask, PluginManager.ReflexiveBaseColour.ToArgb(),
+                    Console.WriteLine("{0}|{1:X8}|{2}|{3}|{4}", PluginManager.VisibleMask & NodeType.All, PluginManager.ReflexiveBaseColour.ToArgb(),
                         PluginManager.ReflexiveRedShift, PluginManager.ReflexiveGreenShift, PluginManager.ReflexiveBlueShift);
                     break;
             }

@@ -12,11 +12,6 @@ namespace Dranotra.Tests
 {
     public class WindowTests
     {
-        static T Field<T>(object owner, string name)
-        {
-            return PluginConverterTests.Field<T>(owner, name);
-        }
-
         /// <summary>
         /// A banner: 0x44 bytes of header, then the image.
         /// </summary>
@@ -38,7 +33,7 @@ namespace Dranotra.Tests
         [Fact]
         public void ImagesAreListedShownAndExported()
         {
-            string dir = PluginConverterTests.TempDir();
+            string dir = Helpers.TempDir();
             Banner(Path.Combine(dir, "a_png.blf"), ImageFormat.Png);
             Banner(Path.Combine(dir, "b_jfif.blf"), ImageFormat.Jpeg);
             Banner(Path.Combine(dir, "c_none.blf"), null);
@@ -46,9 +41,9 @@ namespace Dranotra.Tests
             using (var form = new ImgForm(dir))
             {
                 form.Show();
-                var list = Field<ListView>(form, "lv1");
-                var picture = Field<PictureBox>(form, "pictureBox1");
-                var export = Field<Button>(form, "button1");
+                var list = Helpers.Field<ListView>(form, "lv1");
+                var picture = Helpers.Field<PictureBox>(form, "pictureBox1");
+                var export = Helpers.Field<Button>(form, "button1");
                 var rows = list.Items.Cast<ListViewItem>().ToDictionary(i => i.Text, i => i.SubItems[1].Text);
                 Assert.Equal(new Dictionary<string, string> { { "a_png", "PNG" }, { "b_jfif", "JFIF" }, { "c_none", "JFIF" } }, rows);
 
@@ -60,7 +55,7 @@ namespace Dranotra.Tests
                 Assert.Equal(new Size(8, 6), picture.Image.Size);
                 Assert.True(export.Enabled);
 
-                var sizeMode = Field<ComboBox>(form, "comboBox1");
+                var sizeMode = Helpers.Field<ComboBox>(form, "comboBox1");
                 for (int i = 0; i < sizeMode.Items.Count; i++)
                 {
                     sizeMode.SelectedIndex = i;
@@ -68,44 +63,19 @@ namespace Dranotra.Tests
                 }
 
                 string exported = Path.Combine(dir, "exported.png");
-                SaveAs(export, exported);
+                Helpers.Answering(export.PerformClick, dialog =>
+                {
+                    Helpers.All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = exported;
+                    Helpers.ButtonOf(dialog, "Save").PerformClick();
+                });
                 Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "a_png.blf")).Skip(0x44), File.ReadAllBytes(exported));
-            }
-        }
-
-        /// <summary>
-        /// Clicks the button and saves under fileName in the file dialog it opens.
-        /// </summary>
-        static void SaveAs(Button button, string fileName)
-        {
-            var timer = new Timer();
-            timer.Interval = 200;
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (dialog == null) return;
-                timer.Stop();
-                All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
-                All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
-            };
-            timer.Start();
-            button.PerformClick();
-            timer.Dispose();
-        }
-
-        static IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in All(child)) yield return grandChild;
             }
         }
 
         [Fact]
         public void MapInfoShowsNamesDescriptionsAndInternalNames()
         {
-            string dir = PluginConverterTests.TempDir();
+            string dir = Helpers.TempDir();
             var ms = new MemoryStream();
             ms.Write(new byte[0x45], 0, 0x45);
             string[] languages = { "en", "jp", "de", "fr", "es", "mx", "it", "kr", "cn", "unused", "pt" };
@@ -120,11 +90,11 @@ namespace Dranotra.Tests
             using (var form = new MapInfoForm(dir))
             {
                 form.Show();
-                var list = Field<ListView>(form, "lv1");
+                var list = Helpers.Field<ListView>(form, "lv1");
                 Assert.Equal("riverworld", list.Items[0].Text);
                 Select(list, 0);
 
-                var rows = Field<ListView>(form, "lv2").Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text.TrimEnd('\0'));
+                var rows = Helpers.Field<ListView>(form, "lv2").Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text.TrimEnd('\0'));
                 Assert.Equal(new[] {
                     "English Name=Name en", "Japanese Name=Name jp", "German Name=Name de", "French Name=Name fr", "Spanish Name=Name es",
                     "Latin American Spanish Name=Name mx", "Italian Name=Name it", "Korean Name=Name kr", "Chinese Name=Name cn", "Portuguese Name=Name pt",
