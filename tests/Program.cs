@@ -63,9 +63,9 @@ namespace Dranotra.Tests
             info.RedirectStandardOutput = true;
             using (Process process = Process.Start(info))
             {
-                string output = process.StandardOutput.ReadToEnd();
+                // What it prints is short, so it waits in the pipe until the process ends.
                 if (!process.WaitForExit(60000)) process.Kill();
-                return output.Replace("\r\n", "\n");
+                return process.StandardOutput.ReadToEnd().Replace("\r\n", "\n");
             }
         }
     }
