@@ -49,6 +49,10 @@ namespace Dranotra.Tests
             Assert.Equal(unchecked((int)0xE0030003), tag.Identity);
             Assert.Equal(0x8E0C, tag.MetaOffset);
             Assert.Equal(1280, tag.MetaSize);
+
+            // A map with no string ids loads with an empty string table.
+            string empty = MapMaker.Make(bw => MapMaker.At(bw, 0x158).Write(0));
+            Assert.Empty(new Map(empty).Strings.ParseForListView());
         }
 
         [Fact]

@@ -37,8 +37,8 @@ namespace H3UtilityToolkit.Essentials
         public void Read()
         {
             BitReader br = new BitReader(Map.FileName, Endian.Big);
-            Read(br);
-            br.Close();
+            try { Read(br); }
+            finally { br.Close(); }
         }
         public void Read(BitReader br)
         {
@@ -62,8 +62,9 @@ namespace H3UtilityToolkit.Essentials
             #endregion
 
             #region String Constant Table
-            // This block depends on OffsetsList, so the index table must be read first.
-            if (Map.Header.StringTableOffset >= 12288 && Map.Header.StringTableOffset < br.BaseStream.Length)
+            // This block depends on OffsetsList, so the index table must be read first; with no
+            // offsets, as when the index was rejected or the count is 0, the list stays empty.
+            if (OffsetsList.Length > 0 && Map.Header.StringTableOffset >= 12288 && Map.Header.StringTableOffset < br.BaseStream.Length)
             {
                 // Get string constants
                 StringsList = new string[Map.Header.StringTableCount];
@@ -107,8 +108,8 @@ namespace H3UtilityToolkit.Essentials
         public void Write(int index)
         {
             BitWriter bw = new BitWriter(Map.FileName, Endian.Big);
-            Write(bw, index);
-            bw.Close();
+            try { Write(bw, index); }
+            finally { bw.Close(); }
         }
         /// <summary>
         /// Overwrites at the recorded offset. Offsets are never recomputed, so the new text has to
@@ -122,13 +123,13 @@ namespace H3UtilityToolkit.Essentials
         public void WriteAll()
         {
             BitWriter bw = new BitWriter(Map.FileName, Endian.Big);
-            WriteAll(bw);
-            bw.Close();
+            try { WriteAll(bw); }
+            finally { bw.Close(); }
         }
         public void WriteAll(BitWriter bw)
         {
-            // Loops over the header count, not StringsList.Length.
-            for (int i = 0; i < Map.Header.StringTableCount; i++)
+            // Loops over the strings read, which are none when Read rejected the table.
+            for (int i = 0; i < StringsList.Length; i++)
             {
                 Write(bw, i);
             }
