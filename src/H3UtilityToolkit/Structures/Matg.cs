@@ -100,10 +100,10 @@ namespace H3UtilityToolkit.Structures
         /// into this.LocaleStrings. </summary>
         public void LoadLocaleTable(Locale loc)
         {
-            // Opens a big-endian reader for a single load and closes it afterwards.
+            // Opens a big-endian reader for a single load and closes it afterwards, even on error.
             BitReader br = new BitReader(this.Map.FileName, Endian.Big);
-            this.LoadLocaleTable(br, loc);
-            br.Close();
+            try { this.LoadLocaleTable(br, loc); }
+            finally { br.Close(); }
         }
 
         /// <summary> Reads the locale data given a binary reader, into
@@ -192,10 +192,10 @@ namespace H3UtilityToolkit.Structures
         /// locale offset. </summary>
         public void Write(int index, string newString)
         {
-            // Opens a big-endian writer for a single write and closes it afterwards.
+            // Opens a big-endian writer for a single write and closes it afterwards, even on error.
             BitWriter bw = new BitWriter(this.Map.FileName, Endian.Big);
-            this.Write(bw, index, newString);
-            bw.Close();
+            try { this.Write(bw, index, newString); }
+            finally { bw.Close(); }
         }
 
         /// <summary> Writes a string to a stream at a relative locale offset,
@@ -221,8 +221,9 @@ namespace H3UtilityToolkit.Structures
             else if (newString.Length > this.LocaleStrings[index].Length)
             {
                 // The old length is passed along so a longer string is limited to the existing
-                // slot and does not run into the next string.
+                // slot and does not run into the next string; the cut text is what is kept.
                 bw.Write(newString, this.LocaleStrings[index].Length);
+                newString = newString.Substring(0, this.LocaleStrings[index].Length);
             }
             this.LocaleStrings[index] = newString;
         }
