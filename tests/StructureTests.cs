@@ -93,6 +93,14 @@ namespace Dranotra.Tests
                 pieces.Select(p => p.Controls[1].Text));
             Assert.All(pieces, p => Assert.Equal(588, p.Width));
             Assert.Equal(pieces[0].Bottom + 2, pieces[1].Top);
+
+            // A gap after the first tag's meta stays inside the merged Meta region.
+            Map map = Make();
+            map.Tags.TagsList[0].MetaOffset -= 0x100;
+            var texts = map.Analyser.Analyse(600).Select(p => p.Controls[1].Text).ToList();
+            int meta = texts.FindIndex(t => t.StartsWith("Meta "));
+            Assert.StartsWith("Meta  Offset: 32512  Size: 69888 ", texts[meta]);
+            Assert.StartsWith("Zone Raw Table", texts[meta + 1]);
         }
 
         [Fact]
@@ -109,6 +117,12 @@ namespace Dranotra.Tests
 
             matg.LoadLocaleTable(Matg.Locale.English);
             Assert.Equal(new[] { "Hi   ", "Earth!", "Cya" }, matg.LocaleStrings);
+
+            // A string cut to its slot is kept cut, so writing the same index again stays inside.
+            matg.Write(0, "Greetings");
+            matg.Write(0, "Greetings");
+            matg.LoadLocaleTable(Matg.Locale.English);
+            Assert.Equal(new[] { "Greet", "Earth!", "Cya" }, matg.LocaleStrings);
         }
 
         [Fact]

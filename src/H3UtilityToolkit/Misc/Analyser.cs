@@ -14,9 +14,8 @@ namespace H3UtilityToolkit.Misc {
         public Analyser(Map map) { Map = map; }
         public Control[] Analyse(int parentWidth) {
             BitReader br = new BitReader(Map.FileName, Endian.Big);
-            Control[] ctrls = Analyse(br, parentWidth);
-            br.Close();
-            return ctrls;
+            try { return Analyse(br, parentWidth); }
+            finally { br.Close(); }
         }
         /// <summary>
         /// The reader must be big-endian and positioned anywhere; every read seeks first. The
@@ -194,7 +193,7 @@ namespace H3UtilityToolkit.Misc {
             if (trueAccurate) {
                 for (int i = pieceList.Count - 1; i > 0; i--) {
                     if (pieceList[i - 1].Type == AnalyzeType.Reflexive) {
-                        pieceList[i - 1].Size = pieceList[i].Offset - pieceList[i].Offset;
+                        pieceList[i - 1].Size = pieceList[i].Offset - pieceList[i - 1].Offset;
                     }
                 }
             }
@@ -205,14 +204,15 @@ namespace H3UtilityToolkit.Misc {
             bool beingMerged = false;
 
             // Walks backwards merging runs of adjacent Meta pieces into the first piece of the
-            // run. The last piece of a run is first stretched to reach the next piece, so gaps
-            // inside meta are absorbed.
+            // run. The last piece of a run is first stretched to reach the next piece, and each
+            // earlier piece then spans to the end of the merged one, so gaps inside meta are
+            // absorbed.
             for (int i = pieceList.Count - 1; i >= 0; i--) {
                 if (pieceList[i].Type == itemType) {
                     if (beingMerged) {
                         // Index i+1 is valid here because beingMerged is only set after a matching
                         // piece at a higher index.
-                        pieceList[i].Size += pieceList[i + 1].Size + pieceList[i + 1].Padding;
+                        pieceList[i].Size = pieceList[i + 1].Offset + pieceList[i + 1].Size + pieceList[i + 1].Padding - pieceList[i].Offset;
                         pieceList[i].ItemCount++;
                         pieceList.RemoveAt(i + 1);
                     }
