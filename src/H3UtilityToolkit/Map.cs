@@ -173,10 +173,9 @@ namespace H3UtilityToolkit
         {
             // Map data is read big-endian.
             BitReader br = new BitReader(fileName, Endian.Big);
-            this.Load(br);
-            // The reader is closed only when Load returns normally, so an exception leaves it
-            // open.
-            br.Close();
+            // The reader is closed whether or not Load throws.
+            try { this.Load(br); }
+            finally { br.Close(); }
         }
 
         /// <summary>
@@ -211,8 +210,8 @@ namespace H3UtilityToolkit
         /// </summary>
         public void Resign()
         {
-            // Create map objects
-            BitReader br = new BitReader(FileName, Endian.Little);
+            // Create map objects; the stream is opened for writing too, since the writer shares it
+            BitReader br = new BitReader(new FileStream(FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite), Endian.Little);
             // The writer shares the reader's stream, so both move one position.
             BitWriter bw = new BitWriter(br.BaseStream, Endian.Little);
 

@@ -96,15 +96,14 @@ namespace H3UtilityToolkit.Essentials
 		}
 
 		/// <summary>
-		/// Opens the map file big-endian and closes the reader once Read returns.
+		/// Opens the map file big-endian and closes the reader once Read returns or throws.
 		/// </summary>
 		public void Read()
 		{
 			var br = new BitReader(Map.FileName, Endian.Big);
 
-			Read(br);
-
-			br.Close();
+			try { Read(br); }
+			finally { br.Close(); }
 		}
 
 		/// <summary>

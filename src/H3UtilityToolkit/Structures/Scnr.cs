@@ -113,8 +113,8 @@ namespace H3UtilityToolkit.Structures {
         public Scnr(Map map, int identity) { Map = map; Identity = identity; }
         public void LoadScriptTable() {
             BitReader br = new BitReader(Map.FileName, Endian.Big);
-            LoadScriptTable(br);
-            br.Close();
+            try { LoadScriptTable(br); }
+            finally { br.Close(); }
         }
         /// <summary>
         /// Does nothing when the tag is not found, leaving scripts null, which ParseForListview

@@ -30,12 +30,11 @@ namespace H3UtilityToolkit.Structures
         // Methods
         public ListViewItem[] GetAssetTable()
         {
-            // Opens and closes its own reader. The overload below uses the caller's reader, leaves
-            // it open and moves its position.
+            // Opens and closes its own reader, even on error. The overload below uses the caller's
+            // reader, leaves it open and moves its position.
             BitReader br = new BitReader(Map.FileName, Endian.Big);
-            ListViewItem[] table = GetAssetTable(br);
-            br.Close();
-            return table;
+            try { return GetAssetTable(br); }
+            finally { br.Close(); }
         }
         public ListViewItem[] GetAssetTable(BitReader br)
         {
