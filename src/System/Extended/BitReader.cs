@@ -13,10 +13,11 @@ namespace System.Extended
         public Endian Endian { get; set; }
 
         /// <summary>
-        /// Opens with ReadWrite sharing so the file can be read while another writer has it open.
+        /// Opens for reading only, with ReadWrite sharing so the file can be read while another
+        /// writer has it open.
         /// </summary>
         public BitReader(string fileName, Endian endian) 
-            : base(new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            : base(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         { Endian = endian; }
 
         public BitReader(Stream stream, Endian endian) : base(stream)
