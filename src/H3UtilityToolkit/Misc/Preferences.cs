@@ -96,9 +96,13 @@ namespace H3UtilityToolkit.Misc
         }
         static Preferences()
         {
+#if DEBUG
             // Goes up one level from the startup folder, so ...\bin\Debug resolves to
             // ...\bin\Release\User.config.
             FileName = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath), "Release", "User.config");
+#else
+            FileName = Path.Combine(System.Windows.Forms.Application.StartupPath, "User.config");
+#endif
 
             RecentMaps = new List<RecentFile>(MaxRecentFiles);
             RecentImages = new List<RecentFile>(MaxRecentFiles);
@@ -120,10 +124,8 @@ namespace H3UtilityToolkit.Misc
                 // three Int32 shifts. Write must produce the same order.
                 BitReader br = new BitReader(FileName, Endian.Little);
                 
-                // Any read failure is swallowed. Values read before the failure are kept and later
-                // ones keep their prior values. A failure among the flags leaves VisibleMask at
-                // None. The defaults in the else branch apply only when the file is missing, not
-                // when reading fails.
+                // Any read failure is swallowed. Paths and recent files read before the failure
+                // are kept, and the node settings go back to the defaults of the else branch.
                 try
                 {
                     MainMenuFileName = br.ReadCString();
@@ -194,7 +196,14 @@ namespace H3UtilityToolkit.Misc
                     PluginStuffs.PluginManager.ReflexiveGreenShift = br.ReadInt32();
                     PluginStuffs.PluginManager.ReflexiveBlueShift = br.ReadInt32();
                 }
-                catch { }
+                catch
+                {
+                    PluginStuffs.PluginManager.VisibleMask = PluginStuffs.NodeType.All;
+                    PluginStuffs.PluginManager.ReflexiveBaseColour = System.Drawing.Color.FromArgb(unchecked((int)0xFF67ACC7));
+                    PluginStuffs.PluginManager.ReflexiveRedShift = 61;
+                    PluginStuffs.PluginManager.ReflexiveGreenShift = 39;
+                    PluginStuffs.PluginManager.ReflexiveBlueShift = 15;
+                }
 
                 br.Close();
             }
