@@ -97,12 +97,13 @@ namespace Dranotra.Tests
             Program.Run("convert", cs, "CS", back, "DTA");
 
             PluginManager.ConvertPlugin(back, PluginManager.PluginType.DTA, Path.Combine(dir, "again.dta"), PluginManager.PluginType.DTA);
-            // Offsets follow the field sizes, and bitmasks and enums become no fields.
+            // Offsets follow the field sizes (a string id takes 4 bytes), and bitmasks and enums
+            // become no fields.
             Assert.Equal(new[] {
                 "Long health 0 4 -", "Reflexive Weapons 4 24 -", "Short count 0 2 Weapons",
                 "TagRef weapon 2 16 Weapons", "Reflexive Inner 18 8 Weapons", "Reflexive Empty 16 4 -",
-                "StringID sid 28 2 -", "String label 29 32 -", "String title 61 64 -", "Unknown  125 4 -",
-                "Void pad 129 8 -", "Byte b 137 1 -", "Float f 138 4 -", "UShort us 142 2 -",
+                "StringID sid 28 2 -", "String label 32 32 -", "String title 64 64 -", "Unknown  128 4 -",
+                "Void pad 132 8 -", "Byte b 140 1 -", "Float f 141 4 -", "UShort us 145 2 -",
                 "revision  1.5 " }, LastRead());
         }
 

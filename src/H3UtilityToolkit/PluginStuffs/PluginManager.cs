@@ -45,8 +45,10 @@ namespace H3UtilityToolkit.PluginStuffs
         static PluginManager()
         {
             PluginDirectory = Path.Combine(Application.StartupPath, "Plugins") + Path.DirectorySeparatorChar;
+#if DEBUG
             //for debugging
             PluginDirectory = Path.Combine(Path.GetDirectoryName(Application.StartupPath), "Release", "Plugins") + Path.DirectorySeparatorChar;
+#endif
 
             PluginConverter = new PluginConverter();
 
@@ -101,9 +103,9 @@ namespace H3UtilityToolkit.PluginStuffs
         /// </summary>
         private static bool ReadDefinedThroughAttributesPlugin(PluginManager man, PluginInfo pInfo)
         {
-            // The file is opened for read and write with shared access, so the plugin can be read
+            // The file is opened for reading only, with shared access, so the plugin can be read
             // while another program has it open.
-            XmlTextReader reader = new XmlTextReader(new FileStream(pInfo.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+            XmlTextReader reader = new XmlTextReader(new FileStream(pInfo.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             // With no resolver, external entities and DTDs in the plugin are not fetched.
             reader.XmlResolver = null;
             reader.WhitespaceHandling = WhitespaceHandling.None;
@@ -320,7 +322,7 @@ namespace H3UtilityToolkit.PluginStuffs
         /// </summary>
         private static bool ReadEntityPlugin(PluginManager man, PluginInfo pInfo)
         {
-            XmlTextReader reader = new XmlTextReader(new FileStream(pInfo.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+            XmlTextReader reader = new XmlTextReader(new FileStream(pInfo.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             reader.XmlResolver = null;
             reader.WhitespaceHandling = WhitespaceHandling.None;
 
@@ -653,7 +655,7 @@ namespace H3UtilityToolkit.PluginStuffs
                 }
                 else if (info.FieldType == typeof(uint))
                 {
-                    pInfo.Nodes.Add(new ValueNode(man, curParent, NodeType.Long,
+                    pInfo.Nodes.Add(new ValueNode(man, curParent, NodeType.ULong,
                         info.Name, offset, true));
                     offset += 4;
                 }
@@ -798,7 +800,7 @@ namespace H3UtilityToolkit.PluginStuffs
                 {
                     pInfo.Nodes.Add(new StringIDNode(man, curParent,
                         info.Name, offset, true));
-                    offset += 1;
+                    offset += 4;
                 }
                 else if (info.FieldType == typeof(Halo3Map.Data.TagReference))
                 {
