@@ -70,11 +70,13 @@ namespace H3UtilityToolkit.PluginStuffs
             {
                 vScrollBar1.Enabled = true;
                 // When the thumb was at the bottom, it stays pinned there after a size change. For
-                // example, Height 300 and panel height 500 give a value of 200.
-                if (ValueIsMax())
-                    SetValueToNewMax(Height, panel1.Height);
+                // example, Height 300 and panel height 500 give a value of 200. The value is set
+                // after Maximum, because it may be larger than the old Maximum.
+                bool valueWasMax = ValueIsMax();
                 vScrollBar1.Maximum = panel1.Height;
                 vScrollBar1.LargeChange = Height;
+                if (valueWasMax)
+                    SetValueToNewMax(Height, panel1.Height);
             }
             ScrollEventArgs e = new ScrollEventArgs(ScrollEventType.ThumbPosition, vScrollBar1.Value);
             // Setting Value in code does not raise Scroll, so the handler is called directly to
