@@ -44,14 +44,27 @@ namespace Dranotra.Tests
   <double name=""d"" offset=""136"" />
 </plugin>";
 
+        // Options out of bit and value order and past the bitmask's bits, a tag reference
+        // without a tag type, and a block nested in a block.
+        const string Hidden = @"<plugin class=""bipd"" headerlen=""1248"">
+  <bitmask8 name=""flags"" offset=""200""><option name=""armed"" value=""2"" /><option name=""alive"" value=""0"" /><option name=""huge"" value=""9"" /></bitmask8>
+  <enum8 name=""mode"" offset=""201""><option name=""auto"" value=""10"" /><option name=""off"" value=""0"" /><option name=""on"" value=""3"" /></enum8>
+  <tagref name=""owner"" offset=""204"" hastagtype=""false"" />
+  <struct name=""Seats"" offset=""208"" size=""8"">
+    <struct name=""Doors"" offset=""0"" size=""4"">
+      <long name=""hinge"" offset=""0"" />
+    </struct>
+  </struct>
+</plugin>";
+
         /// <summary>
-        /// The masterchief biped's meta, with two weapon chunks, read through its plugin into a
-        /// MetaEditorPanel as a caller of the library does it.
+        /// The masterchief biped's meta, with two weapon chunks and what fill adds, read through
+        /// the plugin into a MetaEditorPanel as a caller of the library does it.
         /// </summary>
-        static Map Show(out MetaEditorPanel editor)
+        static Map Show(out MetaEditorPanel editor, string plugin = Plugin, Action<BitWriter> fill = null, bool hideUnnamed = false)
         {
             string plugins = Helpers.TempDir();
-            File.WriteAllText(Path.Combine(plugins, "bipd.dta"), Plugin);
+            File.WriteAllText(Path.Combine(plugins, "bipd.dta"), plugin);
             PluginManager.PluginDirectory = plugins + Path.DirectorySeparatorChar;
 
             var map = new Map(MapMaker.Make(bw =>
@@ -66,7 +79,8 @@ namespace Dranotra.Tests
                 MapMaker.At(bw, Meta + 42).Write((short)1);
                 bw.Write("chief");
                 MapMaker.At(bw, Meta + 60).Write(Encoding.Unicode.GetBytes("Spartan"));
-                MapMaker.At(bw, Meta + 92).Write(BitConverter.GetBytes(0.5f));
+                // One step above 1f, shown rounded as "1".
+                MapMaker.At(bw, Meta + 92).Write(new byte[] { 1, 0, 0x80, 0x3F });
                 MapMaker.At(bw, Meta + 104).Write((byte)9);
                 MapMaker.At(bw, Meta + 106).Write((short)-5);
                 bw.Write((ushort)60000);
@@ -77,9 +91,11 @@ namespace Dranotra.Tests
                 bw.Write(2.25);
                 Chunk(bw, Chunks, 7, "weap", unchecked((int)0xE0030003), 1);
                 Chunk(bw, Chunks + 24, 8, "vehi", unchecked((int)0xE0010001), 2);
+                if (fill != null) fill(bw);
             }));
 
             Preferences.Read();
+            if (hideUnnamed) PluginManager.VisibleMask &= ~NodeType.VisibleFalse;
             map.Tags.SelectedIndex = 0;
             Assert.True(map.PluginManager.ReadPlugin("bipd"));
             editor = new MetaEditorPanel();
@@ -117,7 +133,7 @@ namespace Dranotra.Tests
                 "uq=9000000000000000000", "d=2.25" }, values);
             Assert.Equal("chief", Node<StringNode>(map, "label").TextBox1.Text);
             Assert.Equal("Spartan", Node<StringNode>(map, "title").TextBox1.Text);
-            Assert.Equal("0.5", map.PluginManager.CurrentPlugin.Nodes.OfType<UnknownNode>().Single().TextBox1.Text);
+            Assert.Equal("1", map.PluginManager.CurrentPlugin.Nodes.OfType<UnknownNode>().Single().TextBox1.Text);
             Assert.Equal("pad(8B)", Node<VoidNode>(map, "pad").Label2.Text);
 
             TagRefNode vehicle = Node<TagRefNode>(map, "vehicle"), weapon = Node<TagRefNode>(map, "weapon");
@@ -138,6 +154,15 @@ namespace Dranotra.Tests
             editor.Width = 600;
             Assert.Equal(editor.EditorWidth - 12, Node<StructNode>(map, "Weapons").Panel1.Width);
 
+            // Scrolled to the bottom, the editor stays there when more controls make it taller.
+            VScrollBar bar = Helpers.Field<VScrollBar>(editor, "vScrollBar1");
+            bar.Value = bar.Maximum - bar.LargeChange;
+            editor.AddControlRange(new Control[] { new Label { Top = bar.Maximum + 500 } });
+            Assert.Equal(bar.Maximum - bar.LargeChange, bar.Value);
+
+            // A plugin that another program holds open, sharing only reading, is read all the same.
+            using (new FileStream(map.PluginManager.CurrentPlugin.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(map.PluginManager.ReadPlugin("bipd"));
             Assert.False(map.PluginManager.ReadPlugin("effe"));
         }
 
@@ -192,6 +217,47 @@ namespace Dranotra.Tests
                 MapMaker.At(bw, Meta).Write(42);
             map.PluginManager.RefreshControls();
             Assert.Equal("42", Node<ValueNode>(map, "health").TextBox1.Text);
+        }
+
+        [Fact]
+        public void HiddenUnnamedValuesUntypedTagRefsAndNestedBlocks()
+        {
+            MetaEditorPanel editor;
+            Map map = Show(out editor, Hidden, bw =>
+            {
+                MapMaker.At(bw, Meta + 200).Write((byte)0x04);
+                bw.Write((byte)3);
+                MapMaker.At(bw, Meta + 204).Write(unchecked((int)0xE0020002));
+                bw.Write(2);
+                bw.Write(0x19900 + MM);
+                MapMaker.At(bw, 0x19908).Write(1);
+                bw.Write(0x19A00 + MM);
+                MapMaker.At(bw, 0x19A00).Write(77);
+            }, true);
+
+            // Only named bits and values are listed, each checked or selected by its own value.
+            CheckedListBox flags = Node<BitmaskNode>(map, "flags").CheckedListBox1;
+            Assert.Equal(new object[] { "alive", "armed" }, flags.Items.Cast<object>());
+            Assert.Equal(new object[] { "armed" }, flags.CheckedItems.Cast<object>());
+            ComboBox mode = Node<EnumNode>(map, "mode").ComboBox1;
+            Assert.Equal(new object[] { "00: off", "03: on", "10: auto" }, mode.Items.Cast<object>());
+            Assert.Equal("03: on", mode.SelectedItem);
+
+            Assert.Equal(@"objects\characters\elite\elite", Node<TagRefNode>(map, "owner").ComboBox2.SelectedItem);
+
+            // A block empty in its parent's first chunk is usable in a chunk where it has entries.
+            StructNode seats = Node<StructNode>(map, "Seats");
+            Assert.False(Node<StructNode>(map, "Doors").Panel1.Enabled);
+            Focus(seats.ComboBox1);
+            seats.ComboBox1.SelectedIndex = 1;
+            Assert.True(Node<StructNode>(map, "Doors").Panel1.Enabled);
+            Assert.Equal("77", Node<ValueNode>(map, "hinge").TextBox1.Text);
+
+            flags.SetItemChecked(0, true);
+            mode.SelectedIndex = 2;
+            map.PluginManager.Write();
+            byte[] after = File.ReadAllBytes(map.FileName);
+            Assert.Equal(new byte[] { 0x05, 10, 0, 0, 0xE0, 0x02, 0x00, 0x02 }, after.Skip(Meta + 200).Take(8));
         }
     }
 }

@@ -123,9 +123,15 @@ namespace H3UtilityToolkit.PluginStuffs
         {
             bw.BaseStream.Position = seekOffset + this.Offset;
 
-            //update the bits array first
-            for (int i = 0; i < this.CheckedListBox1.Items.Count; i++)
-                this.Bits[i] = this.CheckedListBox1.GetItemChecked(i);
+            //update the bits array first; with unnamed bits hidden, an item's bit is its option's
+            //value, and an option that is not listed leaves its bit as read
+            if (PluginManager.IsVisible(NodeType.VisibleFalse))
+                for (int i = 0; i < this.CheckedListBox1.Items.Count; i++)
+                    this.Bits[i] = this.CheckedListBox1.GetItemChecked(i);
+            else
+                foreach (OptionNode option in this.OptionNodes)
+                    if (option.ListIndex != -1)
+                        this.Bits[option.Value] = this.CheckedListBox1.GetItemChecked(option.ListIndex);
 
             //convert bits array into the this.Mask object
             uint bitValue = 1;
@@ -227,7 +233,7 @@ namespace H3UtilityToolkit.PluginStuffs
                         OptionNode option = this.OptionNodes[n];
                         // OptionNode is a struct, so the changed copy has to be written back into
                         // the list or the ListIndex is lost.
-                        option.SetListIndex(i);
+                        option.SetListIndex(this.CheckedListBox1.Items.Count);
                         this.OptionNodes[n] = option;
 
                         //add item
@@ -258,20 +264,20 @@ namespace H3UtilityToolkit.PluginStuffs
             }
             else
             {
-                // This assumes the options were added in list order. Items are added in bit order,
-                // while OptionNodes keeps its own order.
+                // Items are added in bit order, while OptionNodes keeps its own order, so each
+                // option's box is found by the list position it was given above; an option that
+                // was not listed keeps a ListIndex of -1.
                 for (int i = 0; i < OptionNodes.Count; i++)
                 {
-                    // ListIndex here holds the bit number set in RefreshDisplay, not a list
-                    // position.
-                    this.CheckedListBox1.SetItemChecked(i, this.Bits[OptionNodes[i].ListIndex]);
+                    if (OptionNodes[i].ListIndex != -1)
+                        this.CheckedListBox1.SetItemChecked(OptionNodes[i].ListIndex, this.Bits[OptionNodes[i].Value]);
                 }
             }
         }
 
         /// <summary>
         /// Returns a generic CheckBox with the appropriate name/text
-        /// (If the bit has no option and PluginManager.IsVisible(NodeType.VisibleFalse) is set, it will be hidden)
+        /// (If the bit has no option and PluginManager.IsVisible(NodeType.VisibleFalse) is not set, it will be hidden)
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -298,8 +304,8 @@ namespace H3UtilityToolkit.PluginStuffs
             }
 
             // if it wasn't found as an option, check show mode, 
-            //      and if it is set, set visible to false
-            if (!bitFound && PluginManager.IsVisible(NodeType.VisibleFalse))
+            //      and if it is not set, set visible to false
+            if (!bitFound && !PluginManager.IsVisible(NodeType.VisibleFalse))
             {
                 // The checkbox is still created and returned even when it is hidden.
                 newBox.Visible = false;

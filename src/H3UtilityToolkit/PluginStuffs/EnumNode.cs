@@ -174,23 +174,27 @@ namespace H3UtilityToolkit.PluginStuffs
 
             //add the node's items first, since they might not be sequential, 
             //fill in the rest after
-            for (int i = 0; i < this.Size; i++)
+            // Candidate values run from 0 up to the highest option's Value, and at least to Size-1.
+            int valueCount = this.Size;
+            foreach (OptionNode option in OptionNodes) valueCount = Math.Max(valueCount, option.Value + 1);
+            for (int i = 0; i < valueCount; i++)
             {
                 //we only want one or the other added, not both (need 'break' there)
                 bool itemAdded = false;
 
-                // Candidate values run only from 0 to Size-1, so an option whose Value is Size or
-                // higher is never listed.
                 for (int n = 0; n < OptionNodes.Count; n++)
                 {
                     //if theres an option with this value, 
                     //add the option instead and set up node's list index
                     if (OptionNodes[n].Value == i)
                     {
-                        //add item, set up node while adding item, that's what this does
-                        OptionNodes[n].SetListIndex(
+                        //add item, set up node while adding item, that's what this does; OptionNode
+                        //is a struct, so the changed copy is written back into the list
+                        OptionNode option = OptionNodes[n];
+                        option.SetListIndex(
                             this.ComboBox1.Items.Add(string.Format("{0:D2}: {1}", i, OptionNodes[n].Name))
                             );
+                        OptionNodes[n] = option;
                         itemAdded = true;
                         break;
                     }
@@ -207,11 +211,16 @@ namespace H3UtilityToolkit.PluginStuffs
 
             //Set the current value of this node as the selected index in the combobox
             int cboIndex = Convert.ToInt32(this.Value);
-            // The selected index is taken as the value itself. That only lines up while every
-            // value below it has an item.
+            // While unnamed values are listed, every value below the count has an item, so the
+            // value is its own index; otherwise it is the index of the first option with it.
+            if (!PluginManager.IsVisible(NodeType.VisibleFalse))
+            {
+                int n = OptionNodes.FindIndex(option => option.Value == Convert.ToInt32(this.Value));
+                cboIndex = n == -1 ? -1 : OptionNodes[n].ListIndex;
+            }
             if (cboIndex >= 0 && cboIndex < this.ComboBox1.Items.Count)
             {
-                this.ComboBox1.SelectedIndex = Convert.ToInt32(this.Value);
+                this.ComboBox1.SelectedIndex = cboIndex;
                 this.ComboBox1.Enabled = true;
             }
             else
@@ -224,9 +233,12 @@ namespace H3UtilityToolkit.PluginStuffs
 
         private void ComboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // This stores the list position as the value, and Write later converts it back to the
-            // field's width.
+            // This stores the list position as the value, or, while unnamed values are hidden, the
+            // value of the option at that position; Write later converts it back to the field's
+            // width.
             this.Value = this.ComboBox1.SelectedIndex;
+            if (!PluginManager.IsVisible(NodeType.VisibleFalse) && this.ComboBox1.SelectedIndex != -1)
+                this.Value = OptionNodes.Find(option => option.ListIndex == this.ComboBox1.SelectedIndex).Value;
         }
     }
 }

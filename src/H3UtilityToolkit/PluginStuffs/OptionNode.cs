@@ -11,8 +11,8 @@ namespace H3UtilityToolkit.PluginStuffs
         public string Name;
         public int Value;
         /// <summary>
-        /// ListIndex holds the item position (EnumNode) or bit number (BitmaskNode) filled in while
-        /// the list is built, and -1 until then.
+        /// ListIndex holds the item position filled in while the list is built, and -1 until then
+        /// or when the option is not listed.
         /// </summary>
         public int ListIndex;
 

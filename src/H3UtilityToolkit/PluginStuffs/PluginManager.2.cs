@@ -227,6 +227,8 @@ namespace H3UtilityToolkit.PluginStuffs {
 			if (!FinishingTouchesApplied && (Parent == null || Parent.Enabled)) AddFinishingTouches();
 
 			if (Enabled) {
+				// A block that was empty in an earlier chunk of its parent is usable again.
+				Panel1.Enabled = true;
 				// A non-null Tag marks a list that does not match ChunkCount; it is reset to the
 				// single entry "0" and Tag is cleared so the full list is built lazily on first
 				// focus.
@@ -334,9 +336,9 @@ namespace H3UtilityToolkit.PluginStuffs {
 		public override void Read(BitReader br, int seekOffset) {
 			br.BaseStream.Position = seekOffset + Offset;
 			if (HasTagType) TagType = br.ReadString(4);
-			// The 8 bytes before the identity are skipped on both read and write; when HasTagType
-			// is false the identity sits at Offset + 8 even though Size is 4.
-			br.BaseStream.Position += 8;
+			// The 8 bytes between the tag type and the identity are skipped on both read and
+			// write; when HasTagType is false the identity sits at Offset, as Size 4 says.
+			if (HasTagType) br.BaseStream.Position += 8;
 			Identity = br.ReadInt32();
 
 			// An identity of -1, or one not found in the tag list, is shown as "Nulled Out".
@@ -353,7 +355,7 @@ namespace H3UtilityToolkit.PluginStuffs {
 		public override void Write(BitWriter bw, int seekOffset) {
 			bw.BaseStream.Position = seekOffset + Offset;
 			if (HasTagType) bw.Write(TagType);
-			bw.BaseStream.Position += 8;
+			if (HasTagType) bw.BaseStream.Position += 8;
 			bw.Write(Identity);
 		}
 

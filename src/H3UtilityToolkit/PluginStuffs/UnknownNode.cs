@@ -151,6 +151,9 @@ namespace H3UtilityToolkit.PluginStuffs
             if (!this.FinishingTouchesApplied && (this.Parent == null || this.Parent.Enabled))
                 this.AddFinishingTouches();
 
+            // Setting the text fires the change handler, which would store the shown, rounded
+            // value, so the bytes as read are put back at the end.
+            byte[] value = this.Value;
             switch (this.Size)
             {
                 case 4:
@@ -168,6 +171,7 @@ namespace H3UtilityToolkit.PluginStuffs
                     this.TextBox1.Text = this.TextBox1.Tag.ToString();
                     break;
             }
+            this.Value = value;
         }
 
         /// <summary>
