@@ -68,6 +68,9 @@ namespace Dranotra
 
         private void lv1_SelectedIndexChanged(object sender, System.EventArgs e)
         {
+            // The image shown is let go; every path below puts another image or none in its place.
+            if (pictureBox1.Image != null) pictureBox1.Image.Dispose();
+
             // Put Null Image
             if (lv1.FocusedItem == null) { NoImage(); return; }
 
@@ -84,6 +87,8 @@ namespace Dranotra
 
                 // Copy Image
                 MemoryStream ms = new MemoryStream( reader.ReadBytes((int)reader.BaseStream.Length - 0x44) );
+                // The reader is done with before decoding, so a file that doesn't decode is closed too.
+                reader.Close();
                 // The MemoryStream is kept open because an Image made from a stream needs that
                 // stream for its whole life.
                 pictureBox1.Image = Image.FromStream(ms);
@@ -91,9 +96,6 @@ namespace Dranotra
                 // Button & FilterBox Enable
                 button1.Enabled = true;
                 comboBox1.Enabled = true;
-
-                // If decoding throws, the reader is not closed and the preview resets to empty.
-                reader.Close();
             }
             catch { NoImage(); }
         }
@@ -138,10 +140,13 @@ namespace Dranotra
             BitWriter writer = new BitWriter(
                 new FileStream(sav.FileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite), Endian.Little);
             // Exports the same bytes from 0x44 to end of file that the preview decodes, unchanged.
-            writer.Write(reader.ReadBytes((int)reader.BaseStream.Length - 0x44));
-
-            writer.Close();
-            reader.Close();
+            // Both files are closed even when reading or writing throws.
+            try { writer.Write(reader.ReadBytes((int)reader.BaseStream.Length - 0x44)); }
+            finally
+            {
+                writer.Close();
+                reader.Close();
+            }
         }
     }
 }

@@ -107,9 +107,10 @@ namespace Dranotra
             }
 
             // Try Parsing
+            BitReader br = null;
             try
             {
-                BitReader br = new BitReader((string)lv1.FocusedItem.Tag, Endian.Little);
+                br = new BitReader((string)lv1.FocusedItem.Tag, Endian.Little);
                 // Name blocks start at 0x45; every later position is relative, so a wrong start
                 // shifts all fields.
                 br.BaseStream.Position = 0x45;
@@ -156,13 +157,13 @@ namespace Dranotra
                 for (int i = 0; i < InternalNames.Length; i++)
                     lv2.Items[ls_index++].SubItems[1].Text = br.ReadString(UnicodeDescBlockLength);
 
-                // Allign Columns & Close Reader
+                // Allign Columns
                 lv2.AutoResizeColumn(1, ColumnHeaderAutoResizeStyle.ColumnContent);
-                // The reader is closed only on success; an exception skips this line.
-                br.Close();
             }
             catch (Exception ex)
             { MessageBox.Show(string.Format("An error occured whilst parsing the file. \r\n\"{0}\"", ex.Message), string.Empty, MessageBoxButtons.OK, MessageBoxIcon.Exclamation); }
+            // Close Reader, on success or error
+            finally { if (br != null) br.Close(); }
         }
     }
 }
