@@ -115,6 +115,7 @@ namespace H3UtilityToolkit.Misc
         public static void Read()
         {
             // Read stream setup
+            bool readFailed = false;
             if (File.Exists(FileName))
             {
                 // The file is little-endian and laid out in this order. First come three
@@ -124,8 +125,8 @@ namespace H3UtilityToolkit.Misc
                 // three Int32 shifts. Write must produce the same order.
                 BitReader br = new BitReader(FileName, Endian.Little);
                 
-                // Any read failure is swallowed. Paths and recent files read before the failure
-                // are kept, and the node settings go back to the defaults of the else branch.
+                // Any read failure is swallowed, and the defaults below are then applied, as for a
+                // missing file. Recent files read before the failure are kept.
                 try
                 {
                     MainMenuFileName = br.ReadCString();
@@ -196,18 +197,11 @@ namespace H3UtilityToolkit.Misc
                     PluginStuffs.PluginManager.ReflexiveGreenShift = br.ReadInt32();
                     PluginStuffs.PluginManager.ReflexiveBlueShift = br.ReadInt32();
                 }
-                catch
-                {
-                    PluginStuffs.PluginManager.VisibleMask = PluginStuffs.NodeType.All;
-                    PluginStuffs.PluginManager.ReflexiveBaseColour = System.Drawing.Color.FromArgb(unchecked((int)0xFF67ACC7));
-                    PluginStuffs.PluginManager.ReflexiveRedShift = 61;
-                    PluginStuffs.PluginManager.ReflexiveGreenShift = 39;
-                    PluginStuffs.PluginManager.ReflexiveBlueShift = 15;
-                }
+                catch { readFailed = true; }
 
                 br.Close();
             }
-            else
+            if (readFailed || !File.Exists(FileName))
             {
                 // Reset MapRef stuff
                 MainMenuFileName = string.Empty;
