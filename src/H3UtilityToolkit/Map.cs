@@ -215,26 +215,29 @@ namespace H3UtilityToolkit
             // The writer shares the reader's stream, so both move one position.
             BitWriter bw = new BitWriter(br.BaseStream, Endian.Little);
 
-            // Update the tag checksum value
-            int checksum = 0;
-            // This XORs each 4-byte word from 0x3000 to the end. Example: words 1, 2 and 3 give
-            // 1^2^3 = 0.
-            long length = br.BaseStream.Length;
-            br.BaseStream.Position = 0x3000;
-            // A length that isn't a multiple of 4 makes the last ReadInt32 run past the end.
-            for (long i = 0x3000; i < length; i += 4)
-                checksum = checksum ^ br.ReadInt32();
-            bw.BaseStream.Position = 0x2C4;
-            // The checksum is written little-endian, as it was read.
-            bw.Write(checksum);
+            try
+            {
+                // Update the tag checksum value
+                int checksum = 0;
+                // This XORs each 4-byte word from 0x3000 to the end. Example: words 1, 2 and 3 give
+                // 1^2^3 = 0.
+                long length = br.BaseStream.Length;
+                br.BaseStream.Position = 0x3000;
+                // A length that isn't a multiple of 4 makes the last ReadInt32 run past the end.
+                for (long i = 0x3000; i < length; i += 4)
+                    checksum = checksum ^ br.ReadInt32();
+                bw.BaseStream.Position = 0x2C4;
+                // The checksum is written little-endian, as it was read.
+                bw.Write(checksum);
 
-            // It is read back big-endian so the in-memory header matches the value Load would
-            // read.
-            br.Endian = Endian.Big;
-            br.BaseStream.Position = 0x2C4;
-            this.Header.Checksum = br.ReadInt32();
-            bw.Close();
-            br.Close();
+                // It is read back big-endian so the in-memory header matches the value Load would
+                // read.
+                br.Endian = Endian.Big;
+                br.BaseStream.Position = 0x2C4;
+                this.Header.Checksum = br.ReadInt32();
+            }
+            // The writer shares the reader's stream, so both are closed even when a read throws.
+            finally { bw.Close(); br.Close(); }
         }
     }
 }
