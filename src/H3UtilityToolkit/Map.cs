@@ -222,9 +222,9 @@ namespace H3UtilityToolkit
                 // This XORs each 4-byte word from 0x3000 to the end. Example: words 1, 2 and 3 give
                 // 1^2^3 = 0.
                 long length = br.BaseStream.Length;
-                br.BaseStream.Position = 0x3000;
+                br.BaseStream.Position = Header.Length;
                 // A length that isn't a multiple of 4 makes the last ReadInt32 run past the end.
-                for (long i = 0x3000; i < length; i += 4)
+                for (long i = Header.Length; i < length; i += 4)
                     checksum = checksum ^ br.ReadInt32();
                 bw.BaseStream.Position = 0x2C4;
                 // The checksum is written little-endian, as it was read.

@@ -166,7 +166,7 @@ namespace H3UtilityToolkit.Essentials
 				// The string table index is taken to sit right after the 0x3000-byte header, so
 				// its stored value minus 0x3000 is the shift. Example: stored 0x5000 gives
 				// HeaderMagic 0x2000, and the index offset becomes 0x3000.
-				HeaderMagic = StringTableIndexOffset - 0x3000;
+				HeaderMagic = StringTableIndexOffset - Length;
 				// StringTableIndexOffset itself is shifted after HeaderMagic is computed from it,
 				// so this order matters.
 				VirtSegmentStart -= HeaderMagic;

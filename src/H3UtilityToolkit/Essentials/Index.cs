@@ -111,7 +111,7 @@ namespace H3UtilityToolkit.Essentials
         {
             // Outside this range the method returns without reading. All fields then keep their
             // previous values, which are zero or null on a fresh instance.
-            if (Map.Header.IndexOffset < 12288 || Map.Header.IndexOffset > br.BaseStream.Length) return;
+            if (Map.Header.IndexOffset < Header.Length || Map.Header.IndexOffset > br.BaseStream.Length) return;
 
             br.BaseStream.Position = Map.Header.IndexOffset;
 
@@ -195,7 +195,7 @@ namespace H3UtilityToolkit.Essentials
         /// </summary>
         public void Write(BitWriter bw)
         {
-            if (Map.Header.IndexOffset < 12288 || Map.Header.IndexOffset > bw.BaseStream.Length) return;
+            if (Map.Header.IndexOffset < Header.Length || Map.Header.IndexOffset > bw.BaseStream.Length) return;
 
             bw.BaseStream.Position = Map.Header.IndexOffset;
 

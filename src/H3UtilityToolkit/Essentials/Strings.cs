@@ -45,7 +45,7 @@ namespace H3UtilityToolkit.Essentials
             #region String Index Table
             // Offsets below 12288 or past the end of the file are rejected and leave an empty
             // list.
-            if (Map.Header.StringTableIndexOffset >= 12288 && Map.Header.StringTableIndexOffset < br.BaseStream.Length)
+            if (Map.Header.StringTableIndexOffset >= Header.Length && Map.Header.StringTableIndexOffset < br.BaseStream.Length)
             {
                 // Get string indexes
                 OffsetsList = new int[Map.Header.StringTableCount];
@@ -64,7 +64,7 @@ namespace H3UtilityToolkit.Essentials
             #region String Constant Table
             // This block depends on OffsetsList, so the index table must be read first; with no
             // offsets, as when the index was rejected or the count is 0, the list stays empty.
-            if (OffsetsList.Length > 0 && Map.Header.StringTableOffset >= 12288 && Map.Header.StringTableOffset < br.BaseStream.Length)
+            if (OffsetsList.Length > 0 && Map.Header.StringTableOffset >= Header.Length && Map.Header.StringTableOffset < br.BaseStream.Length)
             {
                 // Get string constants
                 StringsList = new string[Map.Header.StringTableCount];

@@ -128,7 +128,7 @@ namespace H3UtilityToolkit.Essentials
             // file, and its count fits in the remaining bytes at 16 bytes per record. Otherwise
             // all three class arrays are left empty, never null, so later lookups and loops still
             // work.
-            if (Map.Index.TagClassIndexOffset >= 0x3000 && Map.Index.TagClassIndexOffset < br.BaseStream.Length
+            if (Map.Index.TagClassIndexOffset >= Header.Length && Map.Index.TagClassIndexOffset < br.BaseStream.Length
                 && Map.Index.TagClassCount >= 0
                 && Map.Index.TagClassCount <= (br.BaseStream.Length - Map.Index.TagClassIndexOffset) / 16)
             {
@@ -158,7 +158,7 @@ namespace H3UtilityToolkit.Essentials
             // The same guard applies to the tag table, with 8 bytes per entry (2-byte class index,
             // 2-byte id, 4-byte offset). Checking the count before allocating keeps a bad header
             // from asking for a huge array.
-            if (Map.Index.TagInfoOffset >= 0x3000 && Map.Index.TagInfoOffset < br.BaseStream.Length
+            if (Map.Index.TagInfoOffset >= Header.Length && Map.Index.TagInfoOffset < br.BaseStream.Length
                 && Map.Index.TagCount >= 0
                 && Map.Index.TagCount <= (br.BaseStream.Length - Map.Index.TagInfoOffset) / 8)
             {
@@ -201,7 +201,7 @@ namespace H3UtilityToolkit.Essentials
             // If either path table offset is out of range, or the index cannot hold one 4-byte
             // entry per tag, every tag is given the placeholder path and the file table is never
             // read.
-            if (Map.Header.FileTableOffset < 0x3000 || Map.Header.FileTableOffset > br.BaseStream.Length
+            if (Map.Header.FileTableOffset < Header.Length || Map.Header.FileTableOffset > br.BaseStream.Length
                 || Map.Header.FileTableIndexOffset < 0 || Map.Header.FileTableIndexOffset > br.BaseStream.Length
                 || TagsList.Length > (br.BaseStream.Length - Map.Header.FileTableIndexOffset) / 4)
             {

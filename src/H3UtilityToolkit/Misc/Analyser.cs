@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Extended;
+using H3UtilityToolkit.Essentials;
 namespace H3UtilityToolkit.Misc {
     /// <summary>
     /// Builds a byte-layout breakdown of a map file, one control per region, each region holding
@@ -28,35 +29,35 @@ namespace H3UtilityToolkit.Misc {
             List<AnalyzePiece> pieceList = new List<AnalyzePiece>();
             // The header always occupies the first 0x3000 bytes, so any table offset below 0x3000
             // is treated as absent and skipped.
-            int offset = 0, size = 12288;
+            int offset = 0, size = Header.Length;
             pieceList.Add(new AnalyzePiece("Header", offset, size, 0, AnalyzeType.Other, Color.DarkGoldenrod));
 
-            if (!(Map.Header.IndexOffset < 0x3000)) {
+            if (!(Map.Header.IndexOffset < Header.Length)) {
                 offset = Map.Header.IndexOffset;
-                size = 0x28;
+                size = Index.Length;
                 pieceList.Add(new AnalyzePiece("IndexHeader", offset, size, 0, AnalyzeType.Other, Color.Gray));
             }
 
-            if (!(Map.Index.TagInfoHeaderOffset < 0x3000)) {
+            if (!(Map.Index.TagInfoHeaderOffset < Header.Length)) {
                 offset = Map.Index.TagInfoHeaderOffset;
                 size = Map.Index.TagInfoHeaderCount * 0x8;
                 pieceList.Add(new AnalyzePiece("TagInfoHeader Index", offset, size, 0, AnalyzeType.Other, Color.DarkSlateGray));
             }
 
-            if (!(Map.Index.TagClassIndexOffset < 0x3000)) {
+            if (!(Map.Index.TagClassIndexOffset < Header.Length)) {
                 offset = Map.Index.TagClassIndexOffset;
                 size = Map.Index.TagClassCount * 0x10;
                 pieceList.Add(new AnalyzePiece("TagClass Index", offset, size, 0, AnalyzeType.Other, Color.DarkSlateGray));
             }
 
-            if (!(Map.Index.TagInfoOffset < 0x3000)) {
+            if (!(Map.Index.TagInfoOffset < Header.Length)) {
                 offset = Map.Index.TagInfoOffset;
                 size = Map.Index.TagCount * 0x8;
                 pieceList.Add(new AnalyzePiece("TagInfo", offset, size, 0, AnalyzeType.Other, Color.LightSlateGray));
             }
 
             int padding;
-            if (!(Map.Header.StringTableIndexOffset < 0x3000)) {
+            if (!(Map.Header.StringTableIndexOffset < Header.Length)) {
                 size = Map.Header.StringTableCount * 0x4;
                 // Padding rounds the region up to the next 0x1000 boundary; the outer modulo keeps
                 // an exact multiple at zero. Example: size 0x1234 gives padding 0xDCC.
@@ -64,18 +65,18 @@ namespace H3UtilityToolkit.Misc {
                 pieceList.Add(new AnalyzePiece("StringID Index", Map.Header.StringTableIndexOffset, size, padding, AnalyzeType.Other, Color.LightSeaGreen));
             }
 
-            if (!(Map.Header.StringTableOffset < 0x3000)) {
+            if (!(Map.Header.StringTableOffset < Header.Length)) {
                 padding = (0x1000 - Map.Header.StringTableSize % 0x1000) % 0x1000;
                 pieceList.Add(new AnalyzePiece("StringID Table", Map.Header.StringTableOffset, Map.Header.StringTableSize, padding, AnalyzeType.Other, Color.LightGoldenrodYellow));
             }
 
-            if (!(Map.Header.FileTableIndexOffset < 0x3000)) {
+            if (!(Map.Header.FileTableIndexOffset < Header.Length)) {
                 size = Map.Header.FileTableCount * 0x4;
                 padding = (0x1000 - size % 0x1000) % 0x1000;
                 pieceList.Add(new AnalyzePiece("File Index", Map.Header.FileTableIndexOffset, size, padding, AnalyzeType.Other, Color.Thistle));
             }
 
-            if (!(Map.Header.FileTableOffset < 0x3000)) {
+            if (!(Map.Header.FileTableOffset < Header.Length)) {
                 padding = (0x1000 - Map.Header.FileTableSize % 0x1000) % 0x1000;
                 pieceList.Add(new AnalyzePiece("File Table", Map.Header.FileTableOffset, Map.Header.FileTableSize, padding, AnalyzeType.Other, Color.Goldenrod));
             }
