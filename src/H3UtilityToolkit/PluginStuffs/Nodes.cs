@@ -620,7 +620,7 @@ namespace H3UtilityToolkit.PluginStuffs {
 			// stays cheap.
 			if (ComboBox1.Items.Count != Manager.Map.Strings.StringsList.Length && ComboBox1.Items.Count <= 1) {
 				ComboBox1.Items.Clear();
-				ComboBox1.Items.AddRange((object[])Manager.Map.Strings.StringsList);
+				ComboBox1.Items.AddRange(Manager.Map.Strings.StringsList);
 				ComboBox1.SelectedIndex = StrIndex;
 			}
 		}
@@ -710,9 +710,7 @@ namespace H3UtilityToolkit.PluginStuffs {
 			bw.BaseStream.Position = seekOffset + Offset;
 
 			switch (NodeType) {
-				// The byte is written through the BinaryWriter overload so that exactly one byte
-				// is written.
-				case NodeType.Byte: ((BinaryWriter)bw).Write((byte)Value); break;
+				case NodeType.Byte: bw.Write((byte)Value); break;
 				case NodeType.Short: bw.Write((short)Value); break;
 				case NodeType.UShort: bw.Write((ushort)Value); break;
 				case NodeType.Long: bw.Write((int)Value); break;

@@ -81,7 +81,7 @@ namespace H3UtilityToolkit.PluginStuffs
 
                     case NodeType.Void:
                         output.WriteStartElement("void");
-                        output.WriteAttributeString("name", ConvertInfo.Nodes[i].Name.ToString());
+                        output.WriteAttributeString("name", ConvertInfo.Nodes[i].Name);
                         output.WriteAttributeString("offset", ConvertInfo.Nodes[i].Offset.ToString());
                         output.WriteAttributeString("size", ConvertInfo.Nodes[i].Size.ToString());
                         output.WriteAttributeString("visible", ConvertInfo.Nodes[i].Visible.ToString());

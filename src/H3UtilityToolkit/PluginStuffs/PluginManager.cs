@@ -985,7 +985,6 @@ namespace H3UtilityToolkit.PluginStuffs
             int newWidth = panel.Width - 12;
             Type panelT = typeof(Panel);
             Type groupBoxT = typeof(GroupBox);
-            Type comboBoxT = typeof(ComboBox);
 
             for (int i = 0; i < panel.Controls.Count; i++)
             {

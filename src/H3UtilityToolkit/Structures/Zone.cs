@@ -46,9 +46,9 @@ namespace H3UtilityToolkit.Structures
             // Because we want to see the assets after they get sorted, 
             // we gotta retrieve them all, sort them, store them in a listview
             br.BaseStream.Position = Map.Tags.TagsList[tagIndex].MetaOffset + 88L;
-            int assetCount = (int)br.ReadInt32();
+            int assetCount = br.ReadInt32();
             // The stored address minus MapMagic is used directly as a file position.
-            int startAddress = (int)br.ReadInt32() - (int)Map.Header.MapMagic;
+            int startAddress = br.ReadInt32() - Map.Header.MapMagic;
             List<AssetBlock> unsortedBlocks = new List<AssetBlock>(assetCount);
 
             br.BaseStream.Position = startAddress;
@@ -81,9 +81,9 @@ namespace H3UtilityToolkit.Structures
                     br.BaseStream.Position += 16;
                     short item2 = br.ReadInt16();
                     br.BaseStream.Position += 10;
-                    block.Pointer1 = (int)br.ReadInt32() - Map.Header.MapMagic;
+                    block.Pointer1 = br.ReadInt32() - Map.Header.MapMagic;
                     br.BaseStream.Position += 8;
-                    block.Pointer2 = (int)br.ReadInt32() - Map.Header.MapMagic;
+                    block.Pointer2 = br.ReadInt32() - Map.Header.MapMagic;
                     // A value of 1 here replaces Pointer2 with the same -1 used for empty slots.
                     if (item2 == 1)
                         block.Pointer2 = -1;
