@@ -342,11 +342,11 @@ namespace H3UtilityToolkit.PluginStuffs {
 			Identity = br.ReadInt32();
 
 			// An identity of -1, or one not found in the tag list, is shown as "Nulled Out".
-			if (Identity == -1) TagPath = "Nulled Out";
+			if (Identity == -1) TagPath = Essentials.Tags.NullTagPath;
 			else {
 				int tagIndex = Manager.Map.Tags.IndexOf(Identity);
-				if (!HasTagType) TagType = tagIndex == -1 ? "ÿÿÿÿ" : Manager.Map.Tags.TagsList[tagIndex].Type;
-				TagPath = tagIndex == -1 ? "Nulled Out" : Manager.Map.Tags.TagsList[tagIndex].Path;
+				if (!HasTagType) TagType = tagIndex == -1 ? Essentials.Tags.NullTagType : Manager.Map.Tags.TagsList[tagIndex].Type;
+				TagPath = tagIndex == -1 ? Essentials.Tags.NullTagPath : Manager.Map.Tags.TagsList[tagIndex].Path;
 			}
 
 			if (OnDisplay) RefreshDisplay();
@@ -401,7 +401,7 @@ namespace H3UtilityToolkit.PluginStuffs {
 
 		public void AddFinishingTouches() {
 			ComboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
-			ComboBox1.Items.Add("ÿÿÿÿ");
+			ComboBox1.Items.Add(Essentials.Tags.NullTagType);
 			ComboBox1.Items.AddRange((object[])Manager.Map.Tags.TagClasses.Clone());
 
 			// The selected index is set from the search in one step; an unknown tag type falls
@@ -474,7 +474,7 @@ namespace H3UtilityToolkit.PluginStuffs {
 				ComboBox2.Sorted = true;
 				ComboBox2.Items.AddRange(Manager.Map.Tags.ParseForList(TagType));
 				ComboBox2.Sorted = false;
-				ComboBox2.Items.Insert(0, "Nulled Out");
+				ComboBox2.Items.Insert(0, Essentials.Tags.NullTagPath);
 				ComboBox2.SelectedIndex = ComboBox2.FindString(TagPath);
 			}
 		}

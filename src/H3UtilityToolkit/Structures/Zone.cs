@@ -66,8 +66,8 @@ namespace H3UtilityToolkit.Structures
                 if (assetID == -1)
                 {
                     block.Index = i;
-                    block.Type = "ÿÿÿÿ";
-                    block.Path = "Nulled Out";
+                    block.Type = Essentials.Tags.NullTagType;
+                    block.Path = Essentials.Tags.NullTagPath;
                     block.Pointer1 = -1;
                     block.Pointer2 = -1;
                     br.BaseStream.Position += 48;
