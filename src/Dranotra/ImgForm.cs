@@ -40,8 +40,8 @@ namespace Dranotra
             {
                 // Each list item holds the path and detected type in Tag for later preview and
                 // export.
-                BLFImageInfo Info = new BLFImageInfo();
-                Info.FileName = fi.FullName;
+                BLFImageInfo info = new BLFImageInfo();
+                info.FileName = fi.FullName;
 
                 // Get Type
                 BitReader reader = new BitReader(fi.FullName, Endian.Little);
@@ -49,15 +49,15 @@ namespace Dranotra
                 // non-images, is called JFIF.
                 reader.BaseStream.Position = 0x45;
 
-                if (reader.ReadChar() == 'P') Info.Type = BLFType.PNG;
-                else Info.Type = BLFType.JFIF;
+                if (reader.ReadChar() == 'P') info.Type = BLFType.PNG;
+                else info.Type = BLFType.JFIF;
 
                 reader.Close();
 
                 // Add our item
                 ListViewItem i = new ListViewItem(Path.GetFileNameWithoutExtension(fi.Name));
-                i.SubItems.Add(Info.Type.ToString());
-                i.Tag = Info;
+                i.SubItems.Add(info.Type.ToString());
+                i.Tag = info;
 
                 lv1.Items.Add(i);
             }
